@@ -5,18 +5,10 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
-using MZ_YY_INTERFACE_SOCKET;
-using BTCom.IHIS;
 using System.Net.Http.Formatting;
-using MT.YsyiyaoWebAPIClient;
-using MZSFCom.YYGH;
-using YYGHCommon;
-using MT.MTCommon;
-using MT.MIIPCommon;
+using MT.YYGHCommon;
 using JKSXCommon;
-using MT.YBJKInterface;
 using MT.YBJKCom.QG;
-using MT.YBSSRet.DTO;
 using CommonFunc = MT.MISCommon.CommonFunc;
 
 namespace RENBETIX.Controllers

@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using JKSXCommon;
 
 using MT.MISCommon.Log;
 
@@ -27,6 +28,7 @@ namespace RENBETIX.Models
        
         public void CreateToken()
         {
+            token = BaseFunc.CreateToken(Config.SecretKey, fromtype, time);
         }
 
 
