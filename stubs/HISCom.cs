@@ -51,29 +51,6 @@ namespace MT.HISCom
                 return "";
             }
         }
-
-        /// <summary>The registered patient with that ID card number, or null.</summary>
-        public PersonData QueryByZJH(string sZJH, ref string sError)
-        {
-            try
-            {
-                using (SqliteConnection conn = HisDb.Open())
-                {
-                    DataTable found = HisDb.Query(conn, "select SJM_ID, SXM from jmgl_jmxx where SZJH = @p0", sZJH);
-                    if (found.Rows.Count == 0)
-                    {
-                        return null;
-                    }
-                    return new PersonData { SJM_ID = found.Rows[0]["SJM_ID"].ToString(), SZJH = sZJH, SXM = found.Rows[0]["SXM"].ToString() };
-                }
-            }
-            catch (Exception ex)
-            {
-                sError = ex.Message;
-                AppLog.AddLog("QueryByZJH: " + ex);
-                return null;
-            }
-        }
     }
 }
 

@@ -55,10 +55,17 @@ namespace MT.YYGHCommon
         /// <summary>Counts the appointments (a) joined with their schedules (b) that sWhere selects, as column iYYRS.</summary>
         public DataTable GetMed(string sWhere, ref string sError)
         {
-            string error = null;
-            DataTable table = Run("GetMed", conn => HisDb.Query(conn, "select count(*) as iYYRS from yygh_yyxx a join yygh_yspb b on b.IPBID = a.IPBID where " + sWhere), e => error = e);
-            sError = error ?? sError;
-            return table;
+            return Run("GetMed", conn => HisDb.Query(conn, "select count(*) as iYYRS from yygh_yyxx a join yygh_yspb b on b.IPBID = a.IPBID where " + sWhere), ref sError);
+        }
+
+        /// <summary>The first column of the first row that sql selects, as text: "" for no row.</summary>
+        public string GetValue(string sql, ref string sError)
+        {
+            return Run("GetValue", conn =>
+            {
+                DataTable table = HisDb.Query(conn, sql);
+                return table.Rows.Count == 0 ? "" : table.Rows[0][0].ToString();
+            }, ref sError);
         }
 
         /// <summary>
@@ -214,7 +221,14 @@ namespace MT.YYGHCommon
         }
 
         /// <summary>Runs work on an open connection; null, with the error logged, where the database fails.</summary>
-        private static T Run<T>(string name, Func<SqliteConnection, T> work, Action<string> onError = null) where T : class
+        private static T Run<T>(string name, Func<SqliteConnection, T> work) where T : class
+        {
+            string ignored = null;
+            return Run(name, work, ref ignored);
+        }
+
+        /// <summary>Runs work on an open connection; null, with the error logged and in sError, where the database fails.</summary>
+        private static T Run<T>(string name, Func<SqliteConnection, T> work, ref string sError) where T : class
         {
             try
             {
@@ -226,7 +240,7 @@ namespace MT.YYGHCommon
             catch (Exception ex)
             {
                 AppLog.AddLog(name + ": " + ex);
-                onError?.Invoke(ex.Message);
+                sError = ex.Message;
                 return null;
             }
         }

@@ -36,8 +36,6 @@ namespace RENBETIX.Controllers
                 {
                     sSF = body1["card"].ToString();
                 }
-                PersonData objRet = _jm.QueryByZJH(sSF, ref _sError);
-
                 PersonData person = new PersonData();
                 person.SZJH = body1["card"].ToString();
                 person.SXM = body1["name"].ToString();
@@ -49,37 +47,33 @@ namespace RENBETIX.Controllers
                 }
 
                 In_OrderConfirm confirm = new In_OrderConfirm();
-                confirm.sPatientId = objRet.SJM_ID;
-                confirm.sPBID = "select IPBID from yygh_yssd where ISDID = '" + Convert.ToInt32(body1["inum"].ToString()) + "' ";
+                confirm.sPBID = _yygh.GetValue("select IPBID from yygh_yssd where ISDID = '" + Convert.ToInt32(body1["inum"].ToString()) + "' ", ref _sError);
                 confirm.sSDID = body1["inum"].ToString();
                 confirm.sLX = "2";
 
                 string patientCode = _jm.BindPerson(null, person, ref _sError);
+                confirm.sPatientId = patientCode;
+                string sTotal = "select ISDGHS from yygh_yssd where ISDID = '" + Convert.ToInt32(body1["inum"].ToString()) + "'";
+                string sUsed = "select IYYSL from yygh_yssd where ISDID = '" + Convert.ToInt32(body1["inum"].ToString()) + "'";
                 if (patientCode == "")
                 {
                     body["code"] = "-1";
                     body["msg"] = "患者院内注册出错:" + _sError;
                 }
-
-                string sTotal = "select ISDGHS from yygh_yssd where ISDID = '" + Convert.ToInt32(body1["inum"].ToString()) + "'";
-                string sUsed = "select IYYSL from yygh_yssd where ISDID = '" + Convert.ToInt32(body1["inum"].ToString()) + "'";
-                if (Convert.ToInt32(sTotal) - Convert.ToInt32(sUsed) == 0)
+                else if (confirm.sPBID == "")
+                {
+                    body["code"] = "9997";
+                    body["msg"] = "该排班不存在:" + _sError;
+                }
+                else if (Convert.ToInt32(_yygh.GetValue(sTotal, ref _sError)) - Convert.ToInt32(_yygh.GetValue(sUsed, ref _sError)) == 0)
                 {
                     body["code"] = "9999";
                     body["msg"] = "没有可预约数:" + _sError;
                 }
-
-                string sState = "select SZT from yygh_yspb where IPBID = '" + Convert.ToInt32(confirm.sPBID) + "'";
-                if (sState == "2")
+                else if (_yygh.GetValue("select SZT from yygh_yspb where IPBID = '" + Convert.ToInt32(confirm.sPBID) + "'", ref _sError) == "2")
                 {
                     body["code"] = "9998";
                     body["msg"] = "该排班已停诊:" + _sError;
-                }
-
-                if (confirm.sPBID == "")
-                {
-                    body["code"] = "9997";
-                    body["msg"] = "该排班不存在:" + _sError;
                 }
                 else
                 {
