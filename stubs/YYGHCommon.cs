@@ -5,7 +5,10 @@ using System.Data;
 using Mono.Data.Sqlite;
 using MT.HISCom;
 using MT.HISCom.YYGH;
+using MT.MISCommon;
 using MT.MISCommon.Log;
+using MT.YBJKCom.QG;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace MT.YYGHCommon
@@ -125,6 +128,37 @@ namespace MT.YYGHCommon
                     ret["ResultCode"] = "0";
                     tx.Commit();
                     return ret;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Records a pay against a booked order and marks it paid (sIndexType "1"), or reverses it
+        /// ("0"): ResultCode "0", or "-2" with ErrorMessage for an unknown or cancelled order.
+        /// </summary>
+        public JObject OrderPay_JKSX(string sIndexType, string sOrderId, string sPatientId, string sPayClass, string sPayMoney, OutMZJSData setl)
+        {
+            return Run("OrderPay_JKSX", conn =>
+            {
+                using (SqliteTransaction tx = conn.BeginTransaction())
+                {
+                    JObject refused = Refuse(HisDb.Query(conn, "select SZT from yygh_yyxx where IYYID = @p0 and SJM_ID = @p1", sOrderId, sPatientId));
+                    if (refused != null)
+                    {
+                        return refused;
+                    }
+                    if (sIndexType == "1")
+                    {
+                        HisDb.Execute(conn, "insert into yygh_zfxx (IYYID, SZFLB, CZFJE, SJSXX) values (@p0, @p1, @p2, @p3)", sOrderId, sPayClass, CommonFunc.cNull(sPayMoney), setl == null ? null : JsonConvert.SerializeObject(setl));
+                    }
+                    else
+                    {
+                        HisDb.Execute(conn, "delete from yygh_zfxx where IYYID = @p0 and SZFLB = @p1", sOrderId, sPayClass);
+                    }
+                    // Paid while any pay stands.
+                    HisDb.Execute(conn, "update yygh_yyxx set SZT = case when exists (select 1 from yygh_zfxx where IYYID = @p0) then '1' else '0' end where IYYID = @p0", sOrderId);
+                    tx.Commit();
+                    return new JObject { ["ResultCode"] = "0" };
                 }
             });
         }

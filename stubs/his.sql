@@ -18,6 +18,10 @@ CREATE TABLE yygh_yssd (ISDID INTEGER PRIMARY KEY, IPBID INTEGER NOT NULL REFERE
 -- when the patient takes the number at the hospital.
 CREATE TABLE yygh_yyxx (IYYID INTEGER PRIMARY KEY, IPBID INTEGER NOT NULL REFERENCES yygh_yspb, ISDID INTEGER NOT NULL REFERENCES yygh_yssd,
     SJM_ID INTEGER NOT NULL REFERENCES jmgl_jmxx, SLX TEXT, SZT TEXT NOT NULL DEFAULT '0', IMZH INTEGER, DYYSJ TEXT NOT NULL DEFAULT (datetime('now', 'localtime')));
+-- Pays of an appointment: SZFLB the pay class (SPAY, MIPAY), CZFJE the amount, SJSXX the
+-- medical-insurance settlement as JSON.
+CREATE TABLE yygh_zfxx (IZFID INTEGER PRIMARY KEY, IYYID INTEGER NOT NULL REFERENCES yygh_yyxx, SZFLB TEXT NOT NULL, CZFJE DECIMAL NOT NULL, SJSXX TEXT,
+    DZFSJ TEXT NOT NULL DEFAULT (datetime('now', 'localtime')));
 
 INSERT INTO yygh_ksxx VALUES ('101', '内科'), ('102', '外科'), ('103', '儿科');
 INSERT INTO yygh_zclb VALUES ('01', '普通门诊', 1, 10), ('02', '副主任医师', 1, 20), ('03', '主任医师', 1, 30), ('04', '急诊医师', 1, 15), ('05', '知名专家', 1, 50);

@@ -18,6 +18,9 @@ namespace RENBETIX.Controllers
     /// </summary>
     public class payController : BaseController
     {
+        private string _sError = "";
+        private YYGHCommon _yygh = new YYGHCommon();
+
         #region YBJS_PAY 门诊结算（兼容小医保）
         [HttpGet, HttpPost]
         public HttpResponseMessage Result()
@@ -56,18 +59,19 @@ namespace RENBETIX.Controllers
             {
                 string paysclass = ((object)paysObj["payclass"]).ToString();
                 string paymoney = ((object)paysObj["paymoney"]).ToString();
+                OutMZJSData outData = null;
                 if (paysclass == "SPAY")
                 {
-                    //收费
+                    //收费: handed to the HIS below, as the MIPAY settlement is
                 }
                 else if (paysclass == "MIPAY")
                 {
                     #region 医保信息
-                    OutMZJSData outData = new OutMZJSData();
+                    outData = new OutMZJSData();
                     string sp_bus_type = ((object)(paysObj["paydetail"]["setlinfo"]["cSource"])).ToString();
                     string ipt_otp_no = ((object)(paysObj["paydetail"]["setlinfo"]["ipt_otp_no"])).ToString();
                     string mdtrt_id = ((object)(paysObj["paydetail"]["setlinfo"]["mdtrt_id"])).ToString();
-                    string setl_id = ((object)(paysObj["paydetail"]["setlinfo"]["mdtrt_id"])).ToString();
+                    string setl_id = ((object)(paysObj["paydetail"]["setlinfo"]["setl_id"])).ToString();
                     string psn_no = ((object)(paysObj["paydetail"]["setlinfo"]["psn_no"])).ToString();
                     string psn_name = ((object)(paysObj["paydetail"]["setlinfo"]["psn_name"])).ToString();
                     string psn_cert_type = ((object)(paysObj["paydetail"]["setlinfo"]["psn_cert_type"])).ToString();
@@ -175,7 +179,19 @@ namespace RENBETIX.Controllers
                     return GetResponseJsonString(
                         BaseFunc.GetEncodeString(resObj));
                 }
+                JObject payRet = _yygh.OrderPay_JKSX(indextype, orderid, cpatientcode, paysclass, paymoney, outData);
+                if (payRet == null || payRet["ResultCode"].ToString() != "0")
+                {
+                    resBody["code"] = "-1000";
+                    resBody["msg"] = payRet == null ? _sError : payRet["ErrorMessage"].ToString();
+                    resObj.Add("body", resBody);
+                    return GetResponseJsonString(
+                        BaseFunc.GetEncodeString(resObj));
+                }
             }
+            resBody["code"] = "1";
+            resBody["msg"] = indextype == "1" ? "结算成功" : "冲正成功";
+            resObj.Add("body", resBody);
             return GetResponseJsonString(
                 BaseFunc.GetEncodeString(resObj));
         }
