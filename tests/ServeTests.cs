@@ -45,6 +45,9 @@ namespace RENBETIX.Tests
             Assert.Equal(3000m, (decimal)chief["ofee"]);
             Assert.Equal("13", (string)chief["rankid"]);
             Assert.Equal("4", (string)chief["wrank"]);
+            // Schedule 1 has 30 places, 12 of them booked.
+            Assert.Equal(30, (int)chief["acount"]);
+            Assert.Equal(18, (int)chief["dcount"]);
 
             Assert.Equal("0", (string)Call("doctor/Get", new { deptid = "101", workdate = Day(5) })["body"]["code"]);
         }

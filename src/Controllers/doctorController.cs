@@ -128,9 +128,9 @@ namespace RENBETIX.Controllers
                     doc["name"] = shceule.sYSMC;
 
                     doc["workdate"] = Convert.ToDateTime(shceule.sYYRQ);
-                    // acount and dcount get the same value: the remaining slots. For example, 30
-                    // bookable minus 12 booked gives 18.
-                    doc["acount"] = shceule.iKYYSL - shceule.iYYYSL;
+                    // acount is the schedule's total places, dcount the places left: for example, 30
+                    // places with 12 booked gives acount 30 and dcount 18.
+                    doc["acount"] = shceule.iKYYSL;
                     doc["dcount"] = shceule.iKYYSL - shceule.iYYYSL;
                     // The fee is multiplied by 100, so 5.5 becomes 550.
                     doc["price"] = shceule.cGHF * 100;
