@@ -2,10 +2,7 @@
 // appointment data classes (YYGH) that the controllers read.
 using System;
 using System.Collections.Generic;
-using System.Data;
-using Mono.Data.Sqlite;
 using MT.HISCom.JMGL;
-using MT.MISCommon.Log;
 
 namespace MT.HISCom.JMGL
 {
@@ -33,23 +30,13 @@ namespace MT.HISCom
         /// </summary>
         public string BindPerson(object trans, PersonData person, ref string sError)
         {
-            try
+            return HisDb.Run("BindPerson", conn =>
             {
-                using (SqliteConnection conn = HisDb.Open())
-                {
-                    HisDb.Execute(conn, "insert or ignore into jmgl_jmxx (SZJH, SXM, SXBMC, DCSRQ, SZJ_DZ, SNL, SCZYBM_DJ) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
-                        person.SZJH, person.SXM, person.SXBMC, person.DCSRQ.ToString("yyyy-MM-dd"), person.SZJ_DZ, person.SNL, person.SCZYBM_DJ);
-                    DataTable found = HisDb.Query(conn, "select SJM_ID from jmgl_jmxx where SZJH = @p0", person.SZJH);
-                    person.SJM_ID = found.Rows[0]["SJM_ID"].ToString();
-                    return person.SJM_ID;
-                }
-            }
-            catch (Exception ex)
-            {
-                sError = ex.Message;
-                AppLog.AddLog("BindPerson: " + ex);
-                return "";
-            }
+                HisDb.Execute(conn, "insert or ignore into jmgl_jmxx (SZJH, SXM, SXBMC, DCSRQ, SZJ_DZ, SNL, SCZYBM_DJ) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
+                    person.SZJH, person.SXM, person.SXBMC, person.DCSRQ.ToString("yyyy-MM-dd"), person.SZJ_DZ, person.SNL, person.SCZYBM_DJ);
+                person.SJM_ID = HisDb.Query(conn, "select SJM_ID from jmgl_jmxx where SZJH = @p0", person.SZJH).Rows[0]["SJM_ID"].ToString();
+                return person.SJM_ID;
+            }, ref sError) ?? "";
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Data;
 using System.IO;
 using Mono.Data.Sqlite;
+using MT.MISCommon.Log;
 
 namespace MT.HISCom
 {
@@ -38,6 +39,31 @@ namespace MT.HISCom
             SqliteConnection conn = new SqliteConnection("Data Source=" + path + ";Default Timeout=10");
             conn.Open();
             return conn;
+        }
+
+        /// <summary>Runs work on an open connection; null, with the error logged, where the database fails.</summary>
+        public static T Run<T>(string name, Func<SqliteConnection, T> work) where T : class
+        {
+            string ignored = null;
+            return Run(name, work, ref ignored);
+        }
+
+        /// <summary>Runs work on an open connection; null, with the error logged and in sError, where the database fails.</summary>
+        public static T Run<T>(string name, Func<SqliteConnection, T> work, ref string sError) where T : class
+        {
+            try
+            {
+                using (SqliteConnection conn = HisDb.Open())
+                {
+                    return work(conn);
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLog.AddLog(name + ": " + ex);
+                sError = ex.Message;
+                return null;
+            }
         }
 
         /// <summary>Runs sql with args bound to @p0, @p1, …</summary>

@@ -21,7 +21,7 @@ namespace MT.YYGHCommon
         /// <summary>The departments with an open schedule from that day on.</summary>
         public ListDeptData GetRegistrableDepts(string sHospitalCode, DateTime dDate)
         {
-            return Run("GetRegistrableDepts", conn =>
+            return HisDb.Run("GetRegistrableDepts", conn =>
             {
                 ListDeptData list = new ListDeptData();
                 foreach (DataRow row in HisDb.Query(conn, "select SBMDM, SBMMC from yygh_ksxx k where exists (select 1 from yygh_yspb p where p.SBMDM = k.SBMDM and p.SZT = '1' and p.DPBRQ >= @p0) order by SBMDM", Day(dDate)).Rows)
@@ -35,20 +35,20 @@ namespace MT.YYGHCommon
         /// <summary>One item per schedule of the department (and the doctor, when given) between the two dates.</summary>
         public ListRegHDocData GetRegistrableDocs(string sDeptId, string sDocId, DateTime dFrom, DateTime dTo)
         {
-            return Run("GetRegistrableDocs", conn => DocList(HisDb.Query(conn, DocColumns + ", p.DPBRQ, p.IKYYSL, p.IYYYSL from yygh_yspb p" + DocJoin
+            return HisDb.Run("GetRegistrableDocs", conn => DocList(HisDb.Query(conn, DocColumns + ", p.DPBRQ, p.IKYYSL, p.IYYYSL from yygh_yspb p" + DocJoin
                 + " where p.SBMDM = @p0 and (@p1 = '' or p.SYSBM = @p1) and p.DPBRQ between @p2 and @p3 order by p.DPBRQ, p.IPBID", sDeptId, sDocId, Day(dFrom), Day(dTo))));
         }
 
         /// <summary>The diagnose types: fee code, title and fees.</summary>
         public ListRegHDocData GetDocZd_JKSX()
         {
-            return Run("GetDocZd_JKSX", conn => DocList(HisDb.Query(conn, "select SZCFBM, SYSZC, CGHF, CZCF from yygh_zclb order by SZCFBM")));
+            return HisDb.Run("GetDocZd_JKSX", conn => DocList(HisDb.Query(conn, "select SZCFBM, SYSZC, CGHF, CZCF from yygh_zclb order by SZCFBM")));
         }
 
         /// <summary>One doctor's fees in that department, or null.</summary>
         public Out_RegHDocData GetDoc_JKSX(string sDeptId, string sDocId)
         {
-            return Run("GetDoc_JKSX", conn =>
+            return HisDb.Run("GetDoc_JKSX", conn =>
             {
                 ListRegHDocData list = DocList(HisDb.Query(conn, DocColumns + " from yygh_ysxx p" + DocJoin + " where y.SBMDM = @p0 and y.SYSBM = @p1", sDeptId, sDocId));
                 return list.list_data.Count == 0 ? null : list.list_data[0];
@@ -58,13 +58,13 @@ namespace MT.YYGHCommon
         /// <summary>Counts the appointments (a) joined with their schedules (b) that sWhere selects, as column iYYRS.</summary>
         public DataTable GetMed(string sWhere, ref string sError)
         {
-            return Run("GetMed", conn => HisDb.Query(conn, "select count(*) as iYYRS from yygh_yyxx a join yygh_yspb b on b.IPBID = a.IPBID where " + sWhere), ref sError);
+            return HisDb.Run("GetMed", conn => HisDb.Query(conn, "select count(*) as iYYRS from yygh_yyxx a join yygh_yspb b on b.IPBID = a.IPBID where " + sWhere), ref sError);
         }
 
         /// <summary>The first column of the first row that sql selects, as text: "" for no row.</summary>
         public string GetValue(string sql, ref string sError)
         {
-            return Run("GetValue", conn =>
+            return HisDb.Run("GetValue", conn =>
             {
                 DataTable table = HisDb.Query(conn, sql);
                 return table.Rows.Count == 0 ? "" : table.Rows[0][0].ToString();
@@ -77,7 +77,7 @@ namespace MT.YYGHCommon
         /// </summary>
         public Out_OrderConfirm OrderConfirm(In_OrderConfirm confirm)
         {
-            return Run("OrderConfirm", conn =>
+            return HisDb.Run("OrderConfirm", conn =>
             {
                 using (SqliteTransaction tx = conn.BeginTransaction())
                 {
@@ -111,7 +111,7 @@ namespace MT.YYGHCommon
         /// </summary>
         public JObject OrderCancel_JKSX(string sOrderId)
         {
-            return Run("OrderCancel_JKSX", conn =>
+            return HisDb.Run("OrderCancel_JKSX", conn =>
             {
                 using (SqliteTransaction tx = conn.BeginTransaction())
                 {
@@ -138,7 +138,7 @@ namespace MT.YYGHCommon
         /// </summary>
         public JObject OrderPay_JKSX(string sIndexType, string sOrderId, string sPatientId, string sPayClass, string sPayMoney, OutMZJSData setl)
         {
-            return Run("OrderPay_JKSX", conn =>
+            return HisDb.Run("OrderPay_JKSX", conn =>
             {
                 using (SqliteTransaction tx = conn.BeginTransaction())
                 {
@@ -177,7 +177,7 @@ namespace MT.YYGHCommon
 
         private ListOut_GetOrder Orders(string where, params object[] args)
         {
-            return Run("GetOrderList", conn =>
+            return HisDb.Run("GetOrderList", conn =>
             {
                 ListOut_GetOrder list = new ListOut_GetOrder();
                 foreach (DataRow row in HisDb.Query(conn, "select a.IYYID, a.SZT from yygh_yyxx a join yygh_yspb p on p.IPBID = a.IPBID where " + where + " order by a.IYYID", args).Rows)
@@ -252,31 +252,6 @@ namespace MT.YYGHCommon
         private static string Day(DateTime date)
         {
             return date.ToString("yyyy-MM-dd");
-        }
-
-        /// <summary>Runs work on an open connection; null, with the error logged, where the database fails.</summary>
-        private static T Run<T>(string name, Func<SqliteConnection, T> work) where T : class
-        {
-            string ignored = null;
-            return Run(name, work, ref ignored);
-        }
-
-        /// <summary>Runs work on an open connection; null, with the error logged and in sError, where the database fails.</summary>
-        private static T Run<T>(string name, Func<SqliteConnection, T> work, ref string sError) where T : class
-        {
-            try
-            {
-                using (SqliteConnection conn = HisDb.Open())
-                {
-                    return work(conn);
-                }
-            }
-            catch (Exception ex)
-            {
-                AppLog.AddLog(name + ": " + ex);
-                sError = ex.Message;
-                return null;
-            }
         }
     }
 }
