@@ -34,6 +34,7 @@ case "${1:-}" in
     test)
         stop
         rm -f "$root/src/App_Data/his.db"
+        export TZ=Asia/Shanghai  # a zone that is not UTC, as the hospital's server has
         trap stop EXIT
         start
         dotnet test "$root/tests/Tests.csproj" -nologo

@@ -34,10 +34,10 @@ namespace RENBETIX.Tests
         public static string NewCard() => "1101011990" + Random.Shared.NextInt64(10_000_000, 99_999_999);
 
         /// <summary>Posts body with a head signed by secret as fromtype; returns the decoded reply.</summary>
-        public static JObject Call(string action, object body, string fromtype = null, string secret = null)
+        public static JObject Call(string action, object body, string fromtype = null, string secret = null, string time = null)
         {
             fromtype ??= FromType;
-            string time = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+            time ??= DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
             JObject head = new JObject { ["fromtype"] = fromtype, ["time"] = time, ["token"] = Token(secret ?? Secret, fromtype, time) };
             return Post(action, new Dictionary<string, string> { ["head"] = Encode(head), ["body"] = Encode(JObject.FromObject(body)) });
         }

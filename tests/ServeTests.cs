@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -29,6 +30,7 @@ namespace RENBETIX.Tests
             JObject head = (JObject)reply["head"];
             Assert.Equal(FromType, (string)head["fromtype"]);
             Assert.Equal(Token(Secret, FromType, (string)head["time"]), (string)head["token"]);
+            Assert.InRange(long.Parse((string)head["time"]) - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), -60, 60);
             Assert.Equal("1", (string)reply["body"]["code"]);
             // 102's only schedule is stopped.
             Assert.Equal(new[] { "101", "103" }, reply["body"]["depts"].Select(d => (string)d["id"]));
@@ -82,6 +84,12 @@ namespace RENBETIX.Tests
             Assert.False(string.IsNullOrEmpty(code));
             Assert.Equal(patient.identityCard, (string)first["identityCard"]);
             Assert.Equal(code, (string)Call("identity/get", patient)["body"]["PatientCode"]);
+
+            // Address, tel and ageunit may be left out.
+            var bare = new { identityCard = NewCard(), PatientName = "钱八", Sex = "女", Birthday = "1985-01-02", age = "41", userid = "u1" };
+            JObject second = (JObject)Call("identity/get", bare)["body"];
+            Assert.Null((string)second["code"]);
+            Assert.False(string.IsNullOrEmpty((string)second["PatientCode"]));
         }
 
         [Fact]

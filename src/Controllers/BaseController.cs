@@ -111,6 +111,15 @@ namespace RENBETIX.Controllers
                             AppLog.AddLog("BaseController"+sErrMsg);
                             return null;
                         }
+                        // The "time" (seconds since 1970, UTC) must lie within five minutes of now, so
+                        // that a captured head can't be sent again later.
+                        long sent;
+                        if (!long.TryParse(header["time"].ToString(), out sent) || Math.Abs(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - sent) > 300)
+                        {
+                            sErrMsg = "头信息校验失败：time已过期！";
+                            AppLog.AddLog("BaseController"+sErrMsg);
+                            return null;
+                        }
                         
                     }
 

@@ -20,7 +20,7 @@ namespace RENBETIX.Models
         public HeaderBase()
         {
             //时间是从开始计时。
-            TimeSpan ts = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            TimeSpan ts = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
             time = Convert.ToInt64(ts.TotalSeconds).ToString();
             sessionid = CreateSession();
         }
