@@ -97,6 +97,9 @@ namespace RENBETIX.Tests
         {
             Assert.Equal("-1", (string)Call("dept/get", new { }, secret: "not-the-secret")["body"]["code"]);
             Assert.Equal("-1", (string)Call("dept/get", new { }, fromtype: "other")["body"]["code"]);
+            // A head signed an hour ago is not taken again.
+            string hourAgo = DateTimeOffset.UtcNow.AddHours(-1).ToUnixTimeSeconds().ToString();
+            Assert.Equal("-1", (string)Call("dept/get", new { }, time: hourAgo)["body"]["code"]);
             JObject noHead = Post("dept/get", new Dictionary<string, string> { ["body"] = Encode(new JObject()) });
             Assert.Equal("-1", (string)noHead["body"]["code"]);
         }

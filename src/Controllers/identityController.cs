@@ -61,17 +61,17 @@ namespace RENBETIX.Controllers
                         respBody["identityCard"] = body["identityCard"].ToString();
                         respBody["Sex"] = body["Sex"].ToString();
                         respBody["Birthday"] = Convert.ToDateTime(body["Birthday"].ToString());
-                        respBody["Address"] = body["Address"].ToString();
-                        respBody["tel"] = body["tel"].ToString();
+                        respBody["Address"] = body["Address"]?.ToString();
+                        respBody["tel"] = body["tel"]?.ToString();
                         respBody["age"] = body["age"].ToString();
-                        respBody["ageunit"] = body["ageunit"].ToString();
+                        respBody["ageunit"] = body["ageunit"]?.ToString();
                         respBody["zlkCardNum"] = zlkCardNum;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     respBody["code"] = "-1";
-                    respBody["msg"] = "调用错误" + sErrMsg;
+                    respBody["msg"] = "调用错误" + ex.Message;
                 }
             }
 
