@@ -93,9 +93,16 @@ namespace RENBETIX.Controllers
                 root.Add("body", ret);
                 return this.GetResponseJsonString(BaseFunc.GetEncodeString(root));
             }
+            DateTime date;
+            if (!DateTime.TryParse(workdate, out date))
+            {
+                ret.Add("code", "2");
+                ret.Add("msg", "指定排班日期格式错误");
+                root.Add("body", ret);
+                return this.GetResponseJsonString(BaseFunc.GetEncodeString(root));
+            }
             // The same date is passed as both bounds, so only that one day is queried.
-            // Convert.ToDateTime throws on text it cannot parse.
-            ListRegHDocData head_data = _yygh.GetRegistrableDocs(deptid, "", Convert.ToDateTime(workdate), Convert.ToDateTime(workdate));
+            ListRegHDocData head_data = _yygh.GetRegistrableDocs(deptid, "", date, date);
 
 
             if (head_data == null)

@@ -188,7 +188,7 @@ namespace RENBETIX.Controllers
             {
                 cardNumber = subbody["cid"].ToString();
             }
-            if (System.Convert.ToInt32(subbody["ctype"].ToString()) != 0)
+            if (subbody["ctype"] != null && System.Convert.ToInt32(subbody["ctype"].ToString()) != 0)
             {
                 cardType = System.Convert.ToInt32(subbody["ctype"].ToString());
             }
@@ -234,6 +234,12 @@ namespace RENBETIX.Controllers
                 result["tdate"] = ret["tdate"];
 
                 body.Add("result", result);
+                respObj.Add("body", body);
+            }
+            else
+            {
+                body.Add("code", "-1000");
+                body.Add("msg", ret["ErrorMessage"]);
                 respObj.Add("body", body);
             }
 
