@@ -39,26 +39,26 @@ namespace RENBETIX.Controllers
                     BaseFunc.GetEncodeString(resObj));
             }
             JObject body = postObj["body"] as JObject;
-            string indextype = ((object)body["indextype"]).ToString();//1:正交易 0:逆交易
-            string cpatientcode = ((object)body["cpatientcode"]).ToString();
-            string orderid = ((object)body["orderid"]).ToString();
-            string cateid = ((object)body["cateid"]).ToString();
-            string userid = ((object)body["userid"]).ToString();
-            string ls_cpscode = ((object)body["ls_cpscode"]).ToString();
-            string cinterpayfromtype = ((object)body["cinterpayfromtype"]).ToString();
-            string paymodel = ((object)body["paymodel"]).ToString();
-            string clienttype = ((object)body["clienttype"]).ToString();
-            string nmoney = ((object)body["nmoney"]).ToString();
-            string tradedate = ((object)body["tradedate"]).ToString();
-            string iscalinventory = ((object)body["iscalinventory"]).ToString();
-            string paytoorgid = ((object)body["paytoorgid"]).ToString();
-            string takerpway = ((object)body["takerpway"]).ToString(); ;
-            string iSoftSystem = ((object)body["iSoftSystem"]).ToString();
+            string indextype = body["indextype"].ToString();//1:正交易 0:逆交易
+            string cpatientcode = body["cpatientcode"].ToString();
+            string orderid = body["orderid"].ToString();
+            string cateid = body["cateid"].ToString();
+            string userid = body["userid"].ToString();
+            string ls_cpscode = body["ls_cpscode"].ToString();
+            string cinterpayfromtype = body["cinterpayfromtype"].ToString();
+            string paymodel = body["paymodel"].ToString();
+            string clienttype = body["clienttype"].ToString();
+            string nmoney = body["nmoney"].ToString();
+            string tradedate = body["tradedate"].ToString();
+            string iscalinventory = body["iscalinventory"].ToString();
+            string paytoorgid = body["paytoorgid"].ToString();
+            string takerpway = body["takerpway"].ToString();
+            string iSoftSystem = body["iSoftSystem"].ToString();
             JArray paysArr = body["pays"] as JArray;
             foreach (JObject paysObj in paysArr)
             {
-                string paysclass = ((object)paysObj["payclass"]).ToString();
-                string paymoney = ((object)paysObj["paymoney"]).ToString();
+                string paysclass = paysObj["payclass"].ToString();
+                string paymoney = paysObj["paymoney"].ToString();
                 OutMZJSData outData = null;
                 if (paysclass == "SPAY")
                 {
@@ -68,51 +68,51 @@ namespace RENBETIX.Controllers
                 {
                     #region 医保信息
                     outData = new OutMZJSData();
-                    string sp_bus_type = ((object)(paysObj["paydetail"]["setlinfo"]["cSource"])).ToString();
-                    string ipt_otp_no = ((object)(paysObj["paydetail"]["setlinfo"]["ipt_otp_no"])).ToString();
-                    string mdtrt_id = ((object)(paysObj["paydetail"]["setlinfo"]["mdtrt_id"])).ToString();
-                    string setl_id = ((object)(paysObj["paydetail"]["setlinfo"]["setl_id"])).ToString();
-                    string psn_no = ((object)(paysObj["paydetail"]["setlinfo"]["psn_no"])).ToString();
-                    string psn_name = ((object)(paysObj["paydetail"]["setlinfo"]["psn_name"])).ToString();
-                    string psn_cert_type = ((object)(paysObj["paydetail"]["setlinfo"]["psn_cert_type"])).ToString();
-                    string certno = ((object)(paysObj["paydetail"]["setlinfo"]["certno"])).ToString();
-                    string gend = ((object)(paysObj["paydetail"]["setlinfo"]["gend"])).ToString();
-                    string naty = ((object)(paysObj["paydetail"]["setlinfo"]["naty"])).ToString();
-                    string brdy = ((object)(paysObj["paydetail"]["setlinfo"]["brdy"])).ToString();
-                    string age = ((object)(paysObj["paydetail"]["setlinfo"]["age"])).ToString();
-                    string insutype = ((object)(paysObj["paydetail"]["setlinfo"]["insutype"])).ToString();
-                    string psn_type = ((object)(paysObj["paydetail"]["setlinfo"]["psn_type"])).ToString();
-                    string cvlserv_flag = ((object)(paysObj["paydetail"]["setlinfo"]["cvlserv_flag"])).ToString();
-                    string setl_time = ((object)(paysObj["paydetail"]["setlinfo"]["setl_time"])).ToString();
-                    string mdtrt_cert_type = ((object)(paysObj["paydetail"]["setlinfo"]["mdtrt_cert_type"])).ToString();
-                    string med_type = ((object)(paysObj["paydetail"]["setlinfo"]["med_type"])).ToString();
-                    string medfee_sumamt = ((object)(paysObj["paydetail"]["setlinfo"]["medfee_sumamt"])).ToString();
-                    string fulamt_ownpay_amt = ((object)(paysObj["paydetail"]["setlinfo"]["fulamt_ownpay_amt"])).ToString();
-                    string overlmt_selfpay = ((object)(paysObj["paydetail"]["setlinfo"]["overlmt_selfpay"])).ToString();
-                    string preselfpay_amt = ((object)(paysObj["paydetail"]["setlinfo"]["preselfpay_amt"])).ToString();
-                    string inscp_scp_amt = ((object)(paysObj["paydetail"]["setlinfo"]["inscp_scp_amt"])).ToString();
-                    string act_pay_dedc = ((object)(paysObj["paydetail"]["setlinfo"]["act_pay_dedc"])).ToString();
-                    string hifp_pay = ((object)(paysObj["paydetail"]["setlinfo"]["hifp_pay"])).ToString();
-                    string pool_prop_selfpay = ((object)(paysObj["paydetail"]["setlinfo"]["pool_prop_selfpay"])).ToString();
-                    string cvlserv_pay = ((object)(paysObj["paydetail"]["setlinfo"]["cvlserv_pay"])).ToString();
-                    string hifes_pay = ((object)(paysObj["paydetail"]["setlinfo"]["hifes_pay"])).ToString();
-                    string hifmi_pay = ((object)(paysObj["paydetail"]["setlinfo"]["hifmi_pay"])).ToString();
-                    string hifob_pay = ((object)(paysObj["paydetail"]["setlinfo"]["hifob_pay"])).ToString();
-                    string maf_pay = ((object)(paysObj["paydetail"]["setlinfo"]["maf_pay"])).ToString();
-                    string oth_pay = ((object)(paysObj["paydetail"]["setlinfo"]["oth_pay"])).ToString();
-                    string fund_pay_sumamt = ((object)(paysObj["paydetail"]["setlinfo"]["fund_pay_sumamt"])).ToString();
-                    string psn_part_amt = ((object)(paysObj["paydetail"]["setlinfo"]["psn_part_amt"])).ToString();
-                    string acct_pay = ((object)(paysObj["paydetail"]["setlinfo"]["acct_pay"])).ToString();
-                    string psn_cash_pay = ((object)(paysObj["paydetail"]["setlinfo"]["psn_cash_pay"])).ToString();
-                    string hosp_part_amt = ((object)(paysObj["paydetail"]["setlinfo"]["hosp_part_amt"])).ToString();
-                    string balc = ((object)(paysObj["paydetail"]["setlinfo"]["balc"])).ToString();
-                    string acct_mulaid_pay = ((object)(paysObj["paydetail"]["setlinfo"]["acct_mulaid_pay"])).ToString();
-                    string medins_setl_id = ((object)(paysObj["paydetail"]["setlinfo"]["medins_setl_id"])).ToString();
-                    string clr_optins = ((object)(paysObj["paydetail"]["setlinfo"]["clr_optins"])).ToString();
-                    string clr_way = ((object)(paysObj["paydetail"]["setlinfo"]["clr_way"])).ToString();
-                    string clr_type = ((object)(paysObj["paydetail"]["setlinfo"]["clr_type"])).ToString();
-                    string dise_codg = ((object)(paysObj["paydetail"]["setlinfo"]["dise_codg"])).ToString();
-                    string dise_name = ((object)(paysObj["paydetail"]["setlinfo"]["dise_name"])).ToString();
+                    string sp_bus_type = paysObj["paydetail"]["setlinfo"]["cSource"].ToString();
+                    string ipt_otp_no = paysObj["paydetail"]["setlinfo"]["ipt_otp_no"].ToString();
+                    string mdtrt_id = paysObj["paydetail"]["setlinfo"]["mdtrt_id"].ToString();
+                    string setl_id = paysObj["paydetail"]["setlinfo"]["setl_id"].ToString();
+                    string psn_no = paysObj["paydetail"]["setlinfo"]["psn_no"].ToString();
+                    string psn_name = paysObj["paydetail"]["setlinfo"]["psn_name"].ToString();
+                    string psn_cert_type = paysObj["paydetail"]["setlinfo"]["psn_cert_type"].ToString();
+                    string certno = paysObj["paydetail"]["setlinfo"]["certno"].ToString();
+                    string gend = paysObj["paydetail"]["setlinfo"]["gend"].ToString();
+                    string naty = paysObj["paydetail"]["setlinfo"]["naty"].ToString();
+                    string brdy = paysObj["paydetail"]["setlinfo"]["brdy"].ToString();
+                    string age = paysObj["paydetail"]["setlinfo"]["age"].ToString();
+                    string insutype = paysObj["paydetail"]["setlinfo"]["insutype"].ToString();
+                    string psn_type = paysObj["paydetail"]["setlinfo"]["psn_type"].ToString();
+                    string cvlserv_flag = paysObj["paydetail"]["setlinfo"]["cvlserv_flag"].ToString();
+                    string setl_time = paysObj["paydetail"]["setlinfo"]["setl_time"].ToString();
+                    string mdtrt_cert_type = paysObj["paydetail"]["setlinfo"]["mdtrt_cert_type"].ToString();
+                    string med_type = paysObj["paydetail"]["setlinfo"]["med_type"].ToString();
+                    string medfee_sumamt = paysObj["paydetail"]["setlinfo"]["medfee_sumamt"].ToString();
+                    string fulamt_ownpay_amt = paysObj["paydetail"]["setlinfo"]["fulamt_ownpay_amt"].ToString();
+                    string overlmt_selfpay = paysObj["paydetail"]["setlinfo"]["overlmt_selfpay"].ToString();
+                    string preselfpay_amt = paysObj["paydetail"]["setlinfo"]["preselfpay_amt"].ToString();
+                    string inscp_scp_amt = paysObj["paydetail"]["setlinfo"]["inscp_scp_amt"].ToString();
+                    string act_pay_dedc = paysObj["paydetail"]["setlinfo"]["act_pay_dedc"].ToString();
+                    string hifp_pay = paysObj["paydetail"]["setlinfo"]["hifp_pay"].ToString();
+                    string pool_prop_selfpay = paysObj["paydetail"]["setlinfo"]["pool_prop_selfpay"].ToString();
+                    string cvlserv_pay = paysObj["paydetail"]["setlinfo"]["cvlserv_pay"].ToString();
+                    string hifes_pay = paysObj["paydetail"]["setlinfo"]["hifes_pay"].ToString();
+                    string hifmi_pay = paysObj["paydetail"]["setlinfo"]["hifmi_pay"].ToString();
+                    string hifob_pay = paysObj["paydetail"]["setlinfo"]["hifob_pay"].ToString();
+                    string maf_pay = paysObj["paydetail"]["setlinfo"]["maf_pay"].ToString();
+                    string oth_pay = paysObj["paydetail"]["setlinfo"]["oth_pay"].ToString();
+                    string fund_pay_sumamt = paysObj["paydetail"]["setlinfo"]["fund_pay_sumamt"].ToString();
+                    string psn_part_amt = paysObj["paydetail"]["setlinfo"]["psn_part_amt"].ToString();
+                    string acct_pay = paysObj["paydetail"]["setlinfo"]["acct_pay"].ToString();
+                    string psn_cash_pay = paysObj["paydetail"]["setlinfo"]["psn_cash_pay"].ToString();
+                    string hosp_part_amt = paysObj["paydetail"]["setlinfo"]["hosp_part_amt"].ToString();
+                    string balc = paysObj["paydetail"]["setlinfo"]["balc"].ToString();
+                    string acct_mulaid_pay = paysObj["paydetail"]["setlinfo"]["acct_mulaid_pay"].ToString();
+                    string medins_setl_id = paysObj["paydetail"]["setlinfo"]["medins_setl_id"].ToString();
+                    string clr_optins = paysObj["paydetail"]["setlinfo"]["clr_optins"].ToString();
+                    string clr_way = paysObj["paydetail"]["setlinfo"]["clr_way"].ToString();
+                    string clr_type = paysObj["paydetail"]["setlinfo"]["clr_type"].ToString();
+                    string dise_codg = paysObj["paydetail"]["setlinfo"]["dise_codg"].ToString();
+                    string dise_name = paysObj["paydetail"]["setlinfo"]["dise_name"].ToString();
                    
 
                     outData.mdtrt_id = mdtrt_id;
@@ -161,12 +161,12 @@ namespace RENBETIX.Controllers
                     foreach (JObject setldetailObj in setldetailArr)
                     {
                         JSJJ JSJJTemp = new JSJJ();
-                        JSJJTemp.fund_pay_type = ((object)(setldetailObj["fund_pay_type"])).ToString();
-                        JSJJTemp.inscp_scp_amt = CommonFunc.cNull(((object)(setldetailObj["inscp_scp_amt"])).ToString());
-                        JSJJTemp.crt_payb_lmt_amt = CommonFunc.cNull(((object)(setldetailObj["crt_payb_lmt_amt"])).ToString());
-                        JSJJTemp.fund_payamt = CommonFunc.cNull(((object)(setldetailObj["fund_payamt"])).ToString());
-                        JSJJTemp.fund_pay_type_name = ((object)(setldetailObj["fund_pay_type_name"])).ToString();
-                        JSJJTemp.setl_proc_info = ((object)(setldetailObj["setl_proc_info"])).ToString();
+                        JSJJTemp.fund_pay_type = setldetailObj["fund_pay_type"].ToString();
+                        JSJJTemp.inscp_scp_amt = CommonFunc.cNull(setldetailObj["inscp_scp_amt"].ToString());
+                        JSJJTemp.crt_payb_lmt_amt = CommonFunc.cNull(setldetailObj["crt_payb_lmt_amt"].ToString());
+                        JSJJTemp.fund_payamt = CommonFunc.cNull(setldetailObj["fund_payamt"].ToString());
+                        JSJJTemp.fund_pay_type_name = setldetailObj["fund_pay_type_name"].ToString();
+                        JSJJTemp.setl_proc_info = setldetailObj["setl_proc_info"].ToString();
                         outData.list_JSJJ.Add(JSJJTemp);
                     }
                     #endregion
@@ -174,7 +174,7 @@ namespace RENBETIX.Controllers
                 else
                 {
                     resBody["code"] = "-1";
-                    resBody["msg"] = "不明确的支付方式"+((object)(paysObj["payclass"])).ToString();
+                    resBody["msg"] = "不明确的支付方式"+paysObj["payclass"].ToString();
                     resObj.Add("body", resBody);
                     return GetResponseJsonString(
                         BaseFunc.GetEncodeString(resObj));
