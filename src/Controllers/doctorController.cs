@@ -125,52 +125,52 @@ namespace RENBETIX.Controllers
 
 
 
-                foreach (Out_RegHDocData shceule in head_data.list_data)
+                foreach (Out_RegHDocData schedule in head_data.list_data)
                 {
 
                     JObject doc = new JObject();
 
-                    doc["id"] = shceule.sYSBM;
+                    doc["id"] = schedule.sYSBM;
 
-                    doc["name"] = shceule.sYSMC;
+                    doc["name"] = schedule.sYSMC;
 
-                    doc["workdate"] = Convert.ToDateTime(shceule.sYYRQ);
+                    doc["workdate"] = Convert.ToDateTime(schedule.sYYRQ);
                     // acount is the schedule's total places, dcount the places left: for example, 30
                     // places with 12 booked gives acount 30 and dcount 18.
-                    doc["acount"] = shceule.iKYYSL;
-                    doc["dcount"] = shceule.iKYYSL - shceule.iYYYSL;
+                    doc["acount"] = schedule.iKYYSL;
+                    doc["dcount"] = schedule.iKYYSL - schedule.iYYYSL;
                     // The fee is multiplied by 100, so 5.5 becomes 550.
-                    doc["price"] = shceule.cGHF * 100;
+                    doc["price"] = schedule.cGHF * 100;
 
 
 
-                    doc["ofee"] = shceule.cZCF * 100;
+                    doc["ofee"] = schedule.cZCF * 100;
 
                     doc["addrate"] = 0;
 
                     // Maps the title text to the platform's rank id and level. An unrecognized
                     // title gets the same values as "普通门诊".
-                    if (shceule.sYSZC == "普通门诊")
+                    if (schedule.sYSZC == "普通门诊")
                     {
                         doc["rankid"] = "9";
                         doc["wrank"] = "5";
                     }
-                    else if (shceule.sYSZC == "副主任医师")
+                    else if (schedule.sYSZC == "副主任医师")
                     {
                         doc["rankid"] = "3";
                         doc["wrank"] = "8";
                     }
-                    else if (shceule.sYSZC == "主任医师")
+                    else if (schedule.sYSZC == "主任医师")
                     {
                         doc["rankid"] = "13";
                         doc["wrank"] = "4";
                     }
-                    else if (shceule.sYSZC == "急诊医师")
+                    else if (schedule.sYSZC == "急诊医师")
                     {
                         doc["rankid"] = "16";
                         doc["wrank"] = "7";
                     }
-                    else if (shceule.sYSZC == "知名专家")
+                    else if (schedule.sYSZC == "知名专家")
                     {
                         doc["rankid"] = "10";
                         doc["wrank"] = "1";
@@ -278,19 +278,19 @@ namespace RENBETIX.Controllers
 
 
 
-                foreach (Out_RegHDocData sfmt in head_data.list_data)
+                foreach (Out_RegHDocData diagnoseType in head_data.list_data)
                 {
 
-                    JObject _sfmt = new JObject();
+                    JObject jDiagnoseType = new JObject();
 
-                    _sfmt["code"] = sfmt.sZCFBM;
-                    _sfmt["name"] = sfmt.sYSZC;
+                    jDiagnoseType["code"] = diagnoseType.sZCFBM;
+                    jDiagnoseType["name"] = diagnoseType.sYSZC;
                     // The rate is returned as is, without the ×100 scaling applied to ofee in Get.
-                    _sfmt["rate"] = sfmt.cZCF;
+                    jDiagnoseType["rate"] = diagnoseType.cZCF;
 
 
 
-                    dts.Add(_sfmt);
+                    dts.Add(jDiagnoseType);
 
                 }
 
@@ -406,7 +406,6 @@ namespace RENBETIX.Controllers
 
             ret.Add("code", "1");
             ret.Add("msg", "查询医生挂号费用信息成功");
-            JArray dts = new JArray();
 
             // These fees are returned without the ×100 scaling used in Get. Both zlf and
             // cdiagnosetypecode carry the consultation fee, and jsf is always 0.
