@@ -35,28 +35,28 @@ namespace RENBETIX.Controllers
             {
                 try
                 {
-                    PersonData objRet = new PersonData();
+                    PersonData person = new PersonData();
                     string zlkCardNum = "";
-                    objRet.SZJH = body["identityCard"].ToString();
-                    objRet.SXM = body["PatientName"].ToString();
-                    objRet.SXBMC = body["Sex"].ToString();
-                    objRet.DCSRQ = Convert.ToDateTime(body["Birthday"].ToString());
+                    person.SZJH = body["identityCard"].ToString();
+                    person.SXM = body["PatientName"].ToString();
+                    person.SXBMC = body["Sex"].ToString();
+                    person.DCSRQ = Convert.ToDateTime(body["Birthday"].ToString());
                     if (body["Address"] != null)
                     {
-                        objRet.SZJ_DZ = body["Address"].ToString();
+                        person.SZJ_DZ = body["Address"].ToString();
                     }
-                    objRet.SNL = body["age"].ToString();
-                    objRet.SCZYBM_DJ = body["userid"].ToString();
+                    person.SNL = body["age"].ToString();
+                    person.SCZYBM_DJ = body["userid"].ToString();
 
-                    string pid1 = _jm.BindPerson(null, objRet, ref _sError);
-                    if (pid1 == "")
+                    string patientCode = _jm.BindPerson(null, person, ref _sError);
+                    if (patientCode == "")
                     {
                         respBody["code"] = "-1";
                         respBody["msg"] = "调用错误" + _sError;
                     }
                     else
                     {
-                        respBody["PatientCode"] = pid1;
+                        respBody["PatientCode"] = patientCode;
                         respBody["PatientName"] = body["PatientName"].ToString();
                         respBody["identityCard"] = body["identityCard"].ToString();
                         respBody["Sex"] = body["Sex"].ToString();
